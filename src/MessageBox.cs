@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class MessageBox : UIPopup
+{
+	void Start()
+	{
+	}
+
+    void Update()
+    {
+    }
+}
