@@ -115,7 +115,7 @@ public class AISpawner : NetworkBehaviour
             setup.teamId = 1;
         }
 
-        setup.Networkm_PlayerNumber = T1NetworkManager.newPlayerId;
+        setup.m_PlayerNumber = T1NetworkManager.newPlayerId;
 
         // NPCs get an empty name.
         string newPlayerName = setup.desc.isNPC ? string.Empty : RandomName();

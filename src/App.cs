@@ -98,7 +98,7 @@ public class App : MonoBehaviour
 		GameObject myPlayer = GameManager.s_Instance.GetMyObject();
 		if (myPlayer)
         {
-			myPlayer.GetComponent<TankHealth>().CallCmdRequestContinue();
+			myPlayer.GetComponent<TankHealth>().CmdRequestContinue();
 		}
 	}
 

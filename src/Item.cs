@@ -72,7 +72,7 @@ public class Item : NetworkBehaviour {
 		else if (desc.type == "hp")
 			other.GetComponent<TankHealth>().Gain(desc.amount);
 
-		GameManager.s_Instance.CallRpcEffect(desc.effect,transform.position);
+		GameManager.s_Instance.RpcEffect(desc.effect,transform.position);
 
 		DestroyItem (gameObject);
 	}

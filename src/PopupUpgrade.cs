@@ -92,7 +92,7 @@ public class PopupUpgrade : UIPopup
     {
         GameObject go = GameManager.s_Instance.GetMyObject();
         TankHealth health = go.GetComponent<TankHealth>();
-        health.CallCmdRequestUpgrade(unitId);
+        health.CmdRequestUpgrade(unitId);
     }
 
     public override void OnCloseAnimationEnd() {

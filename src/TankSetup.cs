@@ -65,7 +65,7 @@ public class TankSetup : NetworkBehaviour {
 		}
 
 		var displayName = Social.localUser.authenticated ? Social.localUser.userName : UNNAMED;
-		GetComponent<TankHealth> ().CallCmdRequestSpawn (PopupSelect.selectedUnitId, displayName);
+		GetComponent<TankHealth> ().CmdRequestSpawn (PopupSelect.selectedUnitId, displayName);
 	}
 
 	public override void OnStartClient()

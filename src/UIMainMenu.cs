@@ -16,6 +16,7 @@ public class UIMainMenu : MonoBehaviour
     public AudioSource lockedSound;
 
     public GameObject popupConnecting;
+    public string serverAddress = "203.0.113.10";
 
     void Awake() {
         if (!initialized) {
@@ -96,7 +97,7 @@ public class UIMainMenu : MonoBehaviour
             Global.userData.lastUnitId = PopupSelect.selectedUnitId;
             Global.userData.Save();
 
-            NetworkManager.singleton.networkAddress = "203.0.113.10";
+            NetworkManager.singleton.networkAddress = serverAddress;
             NetworkManager.singleton.StartClient();
             popupConnecting.SetActive(true);
         }

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class PrefabSetup : MonoBehaviour
+{
+    public Transform dummyFire;
+    public GameObject turretObject;
+}

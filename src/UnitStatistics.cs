@@ -1,0 +1,5 @@
+public struct UnitStatistics
+{
+    public int kill;
+    public int death;
+}
