@@ -39,12 +39,14 @@ public static class Host
         Console.WriteLine("> " + line);
         var words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0 || words[0].StartsWith("#")) return;
-        var found = words.Length > 1 ? GameObject.Find(words[1]) : null;
+        // A path may hold spaces: it is the rest of the line, less drag's last word.
+        var path = string.Join(" ", words.Skip(1).Take(words[0] == "drag" ? words.Length - 2 : words.Length));
+        var found = path.Length > 0 ? GameObject.Find(path) : null;
         switch (words[0])
         {
             case "click":
                 var button = found == null ? null : found.GetComponent<Button>();
-                if (button == null || !button.interactable) Console.WriteLine("no active button " + words[1]);
+                if (button == null || !button.interactable) Console.WriteLine("no active button " + path);
                 else button.onClick.Invoke();
                 Frame();
                 break;
@@ -53,7 +55,7 @@ public static class Host
                 Input.mouseButton = true;
                 for (int i = 0; i < 10; i++)
                 {
-                    content.anchoredPosition += new Vector2(Number(words[2]) / 10, 0);
+                    content.anchoredPosition += new Vector2(Number(words.Last()) / 10, 0);
                     Frame();
                 }
                 Input.mouseButton = false;
@@ -64,7 +66,7 @@ public static class Host
             case "stick":
                 var region = GameObject.Find("VirtualJoystick").GetComponent<VirtualJoystickRegion>().region;
                 var offset = new Vector2(Number(words[1]), Number(words[2]));
-                stick = offset.sqrMagnitude == 0 ? (Touch?)null : new Touch { fingerId = 0, phase = TouchPhase.Moved, position = region.center + offset * (region.height / 2) };
+                stick = offset.sqrMagnitude == 0 ? (Touch?)null : new Touch { fingerId = 0, phase = TouchPhase.Moved, position = region.center + offset * (region.height / 2 - 1) };
                 Frame();
                 break;
             case "key":
@@ -75,7 +77,7 @@ public static class Host
                 Wait(Number(words[1]));
                 break;
             case "show":
-                foreach (var go in found != null ? new[] { found } : Engine.objects.Where(g => g.transform.parent == null && g.activeInHierarchy).ToArray())
+                foreach (var go in path.Length > 0 ? new[] { found }.Where(g => g != null) : Engine.objects.Where(g => g.transform.parent == null && g.activeInHierarchy))
                     Show(go.transform, 0);
                 break;
             default:

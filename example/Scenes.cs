@@ -225,7 +225,7 @@ public static class Scenes
         var camera = Node("Main Camera");
         camera.tag = "MainCamera";
         camera.transform.position = new Vector3(0, 20, 0);
-        camera.transform.rotation = Quaternion.Euler(90, 0, 0);
+        camera.transform.rotation = Quaternion.Euler(90, 90, 0);
         camera.AddComponent<Camera>();
         var cameraControl = camera.AddComponent<CameraControl>();
         camera.AddComponent<ColorCorrectionCurves>().enabled = false;

@@ -133,6 +133,7 @@ namespace UnityEngine.Purchasing
     public static class UnityPurchasing
     {
         private static Store store;
+        private static List<string> bought = new List<string>();
 
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
@@ -141,12 +142,15 @@ namespace UnityEngine.Purchasing
             Engine.Delay(0, () =>
             {
                 store = initialized;
+                // Bought before the store started: it comes restored.
+                foreach (var id in bought) products.WithID(id).hasReceipt = true;
                 listener.OnInitialized(initialized, initialized);
             });
         }
 
         public static void MarkBoughtForTest(string productId)
         {
+            if (store == null) { bought.Add(productId); return; }
             Product product = store.products.WithID(productId);
             product.hasReceipt = true;
             store.listener.ProcessPurchase(new PurchaseEventArgs(product));

@@ -168,8 +168,11 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float pitch = 1;
-        public void Play() { }
-        public void PlayOneShot(AudioClip clip) { }
+        public bool isPlaying;
+        // Host: the clip PlayOneShot played last.
+        public AudioClip lastOneShot;
+        public void Play() { isPlaying = true; }
+        public void PlayOneShot(AudioClip clip) { lastOneShot = clip; }
     }
 
     public class ParticleSystem : Component
