@@ -11,6 +11,8 @@ using Xunit;
 
 public abstract class GameTest : IDisposable
 {
+    readonly TextWriter console = Console.Out;
+
     protected GameTest()
     {
         foreach (var assembly in new[] { typeof(Engine).Assembly, typeof(App).Assembly, typeof(Host).Assembly })
@@ -38,5 +40,9 @@ public abstract class GameTest : IDisposable
 
     protected static T Find<T>(string path) { return GameObject.Find(path).GetComponent<T>(); }
 
-    public void Dispose() { Assert.Equal(0, Engine.exceptions); }
+    public void Dispose()
+    {
+        Console.SetOut(console);
+        Assert.Equal(0, Engine.exceptions);
+    }
 }

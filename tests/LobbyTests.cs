@@ -115,7 +115,7 @@ public class LobbyTests : GameTest
         Assert.Equal("127.0.0.1", NetworkManager.singleton.networkAddress);
         Assert.Contains("\"lastUnitId\":300", PlayerPrefs.GetString("data"));
         Assert.NotNull(GameObject.Find("UI/PopupConnecting"));
-        Run("wait 11");
+        Run("wait 0.1");
         Assert.Null(GameObject.Find("UI/PopupConnecting"));
         Assert.Equal("Server Maintenance", Find<Text>("UI/MessageBox(Clone)/Label").text);
     }

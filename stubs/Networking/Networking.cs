@@ -232,12 +232,13 @@ namespace UnityEngine.Networking
             NetworkClient.active = true;
             var socket = new TcpClient();
             Task connect = socket.ConnectAsync(networkAddress, networkPort);
-            float deadline = Time.time + 10;
+            var deadline = DateTime.UtcNow.AddSeconds(10);
             var conn = new NetworkConnection();
             Action poll = null;
             poll = () =>
             {
-                if (!connect.IsCompleted && Time.time < deadline) { Engine.Delay(0, poll); return; }
+                // Frames run faster than real time: each waits a little for the answer.
+                if (!((IAsyncResult)connect).AsyncWaitHandle.WaitOne(50) && DateTime.UtcNow < deadline) { Engine.Delay(0, poll); return; }
                 socket.Dispose();
                 if (connect.Status == TaskStatus.RanToCompletion) { Debug.Log("Connected to " + networkAddress + ": no game server stand-in here"); return; }
                 NetworkClient.active = false;
