@@ -24,10 +24,9 @@ namespace UnityEngine.Networking
     {
         string hex;
         public static NetworkHash128 Parse(string text) { return new NetworkHash128 { hex = text }; }
-        public override string ToString() { return hex; }
     }
 
-    public class NetworkConnection { public int connectionId; }
+    public class NetworkConnection { }
 
     public static class MsgType
     {

@@ -20,7 +20,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
         public static void LogError(object message) { Console.WriteLine("Error: " + message); }
     }
 
@@ -57,7 +56,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 16;
         public static Camera current;
 
@@ -177,9 +175,8 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public bool isPlaying;
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
+        public void Play() { }
+        public void Stop() { }
         public void Clear() { }
     }
 
@@ -191,7 +188,6 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public bool enabled = true;
         public Material material = new Material();
         internal override void OnClone() { material = new Material { color = material.color }; }
     }
@@ -202,7 +198,6 @@ namespace UnityEngine
     }
 
     public class HideInInspector : Attribute { }
-    public class SerializeField : Attribute { }
     public class SpaceAttribute : Attribute { }
 
     public class HeaderAttribute : Attribute

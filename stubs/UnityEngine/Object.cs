@@ -143,8 +143,6 @@ namespace UnityEngine
         public int layer;
         public bool activeSelf { get; internal set; }
 
-        public GameObject() : this("GameObject") { }
-
         public GameObject(string name) : this(name, true) { Register(); }
 
         internal GameObject(string name, bool registered)
@@ -285,7 +283,6 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(); }
         public void SendMessageUpwards(string methodName, object value = null) { gameObject.SendMessageUpwards(methodName, value); }
-        public void BroadcastMessage(string methodName, object value = null) { gameObject.BroadcastMessage(methodName, value); }
     }
 
     public class Behaviour : Component
@@ -370,9 +367,6 @@ namespace UnityEngine
             }
             return t;
         }
-
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
     }
 
     public class RectTransform : Transform

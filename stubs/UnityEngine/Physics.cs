@@ -10,14 +10,14 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public Vector3 velocity, angularVelocity;
-        public float mass = 1, drag;
+        public float drag;
         public bool useGravity = true, isKinematic;
         public RigidbodyConstraints constraints;
 
         public Quaternion rotation { get { return transform.rotation; } set { transform.rotation = value; } }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 
-        public void AddForce(Vector3 force) { velocity += force / mass * Time.fixedDeltaTime; }
+        public void AddForce(Vector3 force) { velocity += force * Time.fixedDeltaTime; }
         public void MoveRotation(Quaternion rot) { rotation = rot; }
         public void Sleep() { velocity = angularVelocity = Vector3.zero; }
 
@@ -59,11 +59,8 @@ namespace UnityEngine
 
     public struct RaycastHit
     {
-        public Vector3 point;
-        public float distance;
         public Collider collider;
         public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
-        public Transform transform { get { return collider.transform; } }
     }
 
     public static class Physics
@@ -100,7 +97,7 @@ namespace UnityEngine
                 if (!Slab(start.x, dir.x, min.x, max.x, ref t0, ref t1) || !Slab(start.y, dir.y, min.y, max.y, ref t0, ref t1)
                     || !Slab(start.z, dir.z, min.z, max.z, ref t0, ref t1) || t0 <= 0 || t0 >= best) continue;
                 best = t0;
-                hitInfo = new RaycastHit { collider = c, point = start + dir * t0, distance = dir.magnitude * t0 };
+                hitInfo = new RaycastHit { collider = c };
             }
             return hitInfo.collider != null;
         }
