@@ -2,7 +2,6 @@
 // load, built in code. Art is a blank placeholder; buttons get the handlers their names say.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -83,8 +82,8 @@ public static class Scenes
     public static void RegisterPrefabs()
     {
         pooled.Clear();
-        var data = JsonConvert.DeserializeObject<Data>(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources/data/stat.json")));
-        var items = JsonConvert.DeserializeObject<Data>(File.ReadAllText(System.IO.Path.Combine(AppContext.BaseDirectory, "Resources/data/item.json")));
+        var data = JsonConvert.DeserializeObject<Data>(((TextAsset)Resources.Load("data/stat")).text);
+        var items = JsonConvert.DeserializeObject<Data>(((TextAsset)Resources.Load("data/item")).text);
         Prefab("Prefabs/UI/SelectUnitCard", g => Card(g, 400, 500));
         Prefab("Prefabs/UI/UnitCard", g => Card(g, 300, 400));
         Prefab("Prefabs/UI/PopupDetail", g =>

@@ -38,6 +38,14 @@ public abstract class GameTest : IDisposable
         foreach (var line in lines) Host.Run(line);
     }
 
+    // What the game prints from here on; Dispose gives the console back.
+    protected static StringWriter Log()
+    {
+        var log = new StringWriter();
+        Console.SetOut(log);
+        return log;
+    }
+
     protected static T Find<T>(string path) { return GameObject.Find(path).GetComponent<T>(); }
 
     public void Dispose()

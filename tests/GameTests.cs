@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using GooglePlayGames;
 using Newtonsoft.Json;
@@ -31,13 +30,6 @@ public class GameTests : GameTest
     {
         t.transform.position = new Vector3(x, 0, z);
         t.transform.rotation = Quaternion.identity;
-    }
-
-    static StringWriter Log()
-    {
-        var log = new StringWriter();
-        Console.SetOut(log);
-        return log;
     }
 
     [Fact]

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -123,13 +122,10 @@ public class LobbyTests : GameTest
     [Fact]
     public void RemoveAds()
     {
-        var o = Console.Out;
-        var w = new StringWriter();
-        Console.SetOut(w);
+        var w = Log();
         Run("wait 1", "click UI/MenuPanel/RemoveAdsButton", "wait 1");
         Application.platform = RuntimePlatform.IPhonePlayer;
         Run("click UI/MenuPanel/RestoreButton", "wait 1");
-        Console.SetOut(o);
         Assert.Contains("OnInitialized: PASS", w.ToString());
         Assert.Contains("OnPurchaseFailed", w.ToString());
         Assert.Contains("RestorePurchases continuing: False", w.ToString());
@@ -148,11 +144,8 @@ public class LobbyTests : GameTest
         Engine.LoadScene("Lobby");
         Run("wait 1");
         CultureInfo.CurrentUICulture = c;
-        var o = Console.Out;
-        var w = new StringWriter();
-        Console.SetOut(w);
+        var w = Log();
         Run("click UI/MenuPanel/AchievementButton", "click UI/MenuPanel/CafeButton", "click UI/MenuPanel/FacebookButton");
-        Console.SetOut(o);
         Assert.Contains("Achievement YOUR_ACHIEVEMENT_ID_GOOD_START: 1", w.ToString());
         Assert.Contains("OpenURL: http://cafe.naver.com/examplestudio", w.ToString());
         Assert.Contains("OpenURL: https://www.facebook.com/examplestudio", w.ToString());
