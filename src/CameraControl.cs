@@ -13,7 +13,9 @@ public class CameraControl : MonoBehaviour
 
     void LateUpdate()
     {
-        GameObject target = GameManager.s_Instance?.GetMyObject();
+        if (GameManager.s_Instance == null)
+            return;
+        GameObject target = GameManager.s_Instance.GetMyObject();
         if (target)
             transform.position = new Vector3(target.transform.position.x, transform.position.y, target.transform.position.z);
     }

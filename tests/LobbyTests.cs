@@ -114,7 +114,7 @@ public class LobbyTests : GameTest
         Assert.Equal("127.0.0.1", NetworkManager.singleton.networkAddress);
         Assert.Contains("\"lastUnitId\":300", PlayerPrefs.GetString("data"));
         Assert.NotNull(GameObject.Find("UI/PopupConnecting"));
-        Run("wait 0.1");
+        Run("wait 3.4"); // 200 frames: the 10 s of real time the stand-in gives the answer, 50 ms a frame
         Assert.Null(GameObject.Find("UI/PopupConnecting"));
         Assert.Equal("Server Maintenance", Find<Text>("UI/MessageBox(Clone)/Label").text);
     }

@@ -24,6 +24,6 @@ namespace UnityEngine.Advertisements
 
     public enum ShowResult
     {
-        Failed, Skipped, Finished
+        Finished
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Unity's UNET networking, in process: the host is server and local client at once, a
-// remote game server is not rebuilt (StartClient only tries a real TCP connection and reports its
-// failure), commands and RPCs written to a NetworkWriter reach their registered delegate directly, and
+// remote game server is not rebuilt (StartClient only tries a real TCP connection and reports how it
+// ended), commands and RPCs written to a NetworkWriter reach their registered delegate directly, and
 // SyncVars with a hook are replicated once a frame as a client would receive them.
 using System;
 using System.Collections.Generic;
@@ -22,8 +22,7 @@ namespace UnityEngine.Networking
 
     public struct NetworkHash128
     {
-        string hex;
-        public static NetworkHash128 Parse(string text) { return new NetworkHash128 { hex = text }; }
+        public static NetworkHash128 Parse(string text) { return new NetworkHash128(); }
     }
 
     public class NetworkConnection { }
@@ -85,7 +84,6 @@ namespace UnityEngine.Networking
         public bool isClient { get { return NetworkClient.active && spawned; } }
         public bool isLocalPlayer { get { return spawned && identity.isLocalPlayer; } }
         public bool hasAuthority { get { return spawned && identity.hasAuthority; } }
-        public NetworkInstanceId netId { get { return identity.netId; } }
 
         public virtual void OnStartServer() { }
         public virtual void OnStartClient() { }
@@ -225,7 +223,7 @@ namespace UnityEngine.Networking
             Engine.LoadScene(offlineScene);
         }
 
-        // Tries a real TCP connection; a refused or timed-out one is reported on a later frame.
+        // Tries a real TCP connection; its ending (refused, timed out or closed) is reported on a later frame.
         public void StartClient()
         {
             NetworkClient.active = true;
@@ -238,8 +236,8 @@ namespace UnityEngine.Networking
             {
                 // Frames run faster than real time: each waits a little for the answer.
                 if (!((IAsyncResult)connect).AsyncWaitHandle.WaitOne(50) && DateTime.UtcNow < deadline) { Engine.Delay(0, poll); return; }
+                // An accepted connection is closed at once: no game server stand-in is behind it.
                 socket.Dispose();
-                if (connect.Status == TaskStatus.RanToCompletion) { Debug.Log("Connected to " + networkAddress + ": no game server stand-in here"); return; }
                 NetworkClient.active = false;
                 var error = connect.Exception?.InnerException as SocketException;
                 if (error != null) OnClientError(conn, (int)error.SocketErrorCode);

@@ -6,22 +6,21 @@ namespace UnityEngine.Purchasing
 {
     public enum ProductType
     {
-        Consumable, NonConsumable, Subscription
+        NonConsumable
     }
 
     public enum InitializationFailureReason
     {
-        PurchasingUnavailable, NoProductsAvailable, AppNotKnown
     }
 
     public enum PurchaseProcessingResult
     {
-        Complete, Pending
+        Complete
     }
 
     public enum PurchaseFailureReason
     {
-        PurchasingUnavailable, ProductUnavailable, UserCancelled, PaymentDeclined, Unknown
+        PaymentDeclined
     }
 
     public interface IStoreListener
@@ -75,7 +74,7 @@ namespace UnityEngine.Purchasing
 
         public ConfigurationBuilder AddProduct(string id, ProductType type)
         {
-            products.Add(new ProductDefinition(id, type));
+            products.Add(new ProductDefinition(id));
             return this;
         }
     }
@@ -84,12 +83,10 @@ namespace UnityEngine.Purchasing
     {
         public string id { get; }
         public string storeSpecificId { get; }
-        public ProductType type { get; }
 
-        public ProductDefinition(string id, ProductType type)
+        public ProductDefinition(string id)
         {
             this.id = storeSpecificId = id;
-            this.type = type;
         }
     }
 
@@ -122,12 +119,6 @@ namespace UnityEngine.Purchasing
 
     public class PurchaseEventArgs
     {
-        public Product purchasedProduct { get; }
-
-        internal PurchaseEventArgs(Product purchasedProduct)
-        {
-            this.purchasedProduct = purchasedProduct;
-        }
     }
 
     public static class UnityPurchasing
@@ -153,7 +144,7 @@ namespace UnityEngine.Purchasing
             if (store == null) { bought.Add(productId); return; }
             Product product = store.products.WithID(productId);
             product.hasReceipt = true;
-            store.listener.ProcessPurchase(new PurchaseEventArgs(product));
+            store.listener.ProcessPurchase(new PurchaseEventArgs());
         }
 
         private class Store : IStoreController, IExtensionProvider, IAppleExtensions

@@ -23,7 +23,7 @@ namespace UnityEngine
         public static void LogError(object message) { Console.WriteLine("Error: " + message); }
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+    public enum TouchPhase { Moved, Ended, Canceled }
 
     public struct Touch
     {
@@ -123,7 +123,7 @@ namespace UnityEngine
 
     public enum SystemLanguage { English, Korean, Japanese, Chinese, German, French, Spanish, Russian, Unknown }
 
-    public enum RuntimePlatform { LinuxPlayer, WindowsPlayer, OSXPlayer, IPhonePlayer, Android }
+    public enum RuntimePlatform { LinuxPlayer, OSXPlayer, IPhonePlayer }
 
     public static class Application
     {
