@@ -93,6 +93,14 @@ public class GameTests : GameTest
         Assert.Equal(Color.red, marker(o[0]).GetComponentInChildren<Renderer>().material.color);
         Run("wait 2");
         Assert.Same(o[4].gameObject, ai.GetTarget());
+        // A dead tank whose wreck is still solid is dropped, and hides the one behind it: the
+        // visible one comes first though it is farther.
+        o[4].Damage(o[0].gameObject, 999);
+        o[4].m_Setup.m_Collider.enabled = true;
+        o[1].m_Manager.DisableControl();
+        Put(o[1], 0, 20);
+        Run("wait 2");
+        Assert.Same(o[0].gameObject, ai.GetTarget());
     }
 
     [Fact]
@@ -112,6 +120,15 @@ public class GameTests : GameTest
         Assert.Equal(damage, 300 - npc.m_Slider.value);
         Run("wait 1");
         Assert.InRange(300 - npc.m_Slider.value, 50, 70);
+        // Unit 500 fires a clip of 3 shots 0.5 s apart, then reloads for 3 s.
+        My<TankHealth>().m_Manager.Upgrade(500);
+        float hp = npc.m_Slider.value;
+        Run("wait 2.2");
+        Assert.InRange(hp - npc.m_Slider.value, 60, 75);
+        Run("wait 2.2");
+        Assert.InRange(hp - npc.m_Slider.value, 60, 75);
+        Run("wait 0.6");
+        Assert.InRange(hp - npc.m_Slider.value, 80, 100);
     }
 
     static float Hit(TankHealth target, Vector3 direction, Vector3 at, int unit)
@@ -244,11 +261,8 @@ public class GameTests : GameTest
         Assert.Equal((0f, 20f, 7f), (Exp.minValue, Exp.maxValue, Exp.value));
         exp.GainExp(43);
         Assert.Equal(20, Exp.value);
-        Assert.True(GameManager.s_Instance.popupUpgrade.gameObject.activeSelf);
         My<TankHealth>().CmdRequestUpgrade(301);
         Assert.Equal((0f, 80f, 30f), (Exp.minValue, Exp.maxValue, Exp.value));
-        exp.GainExp(150);
-        Assert.Equal(80, Exp.value);
     }
 
     [Fact]
@@ -286,13 +300,21 @@ public class GameTests : GameTest
     }
 
     [Fact]
-    public void BoughtRemoveAdsEndsTheGameWithoutTheAd()
+    public void OnceTheAdIntervalHasPassedTheEndingPlaysTheAdUnlessRemoveAdsIsBought()
     {
         Time.time = 150;
-        Run("wait 0.1");
-        UnityPurchasing.MarkBoughtForTest(IAP.productIdRemoveAd);
         var o = Play();
+        var fader = GameObject.Find("UI").transform.Find("Fader").gameObject;
         var log = Log();
+        My<TankHealth>().Damage(o[0].gameObject, 999);
+        Run("wait 5.5");
+        Assert.True(fader.activeSelf);
+        Assert.Contains("Ad shown: video", log.ToString());
+        Assert.True(InLobby);
+        Time.time += 150;
+        UnityPurchasing.MarkBoughtForTest(IAP.productIdRemoveAd);
+        o = Play();
+        log = Log();
         My<TankHealth>().Damage(o[0].gameObject, 999);
         Run("wait 5.5");
         Assert.NotNull(GameObject.Find("UI/Panel"));

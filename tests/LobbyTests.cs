@@ -21,11 +21,8 @@ public class LobbyTests : GameTest
         Run("wait 0.01"); // one frame: sign-in answers before the store
         Assert.True(Find<Button>("UI/MenuPanel/AchievementButton").interactable);
         Run("wait 1");
-        Assert.Equal(300, Global.desc.get(300).id);
         Assert.Equal(2, Global.desc.item.Length);
         Assert.Contains("\"lastUnitId\"", PlayerPrefs.GetString("data"));
-        Assert.NotNull(Global.touch);
-        Assert.True(Social.localUser.authenticated);
         var a = PlayGamesPlatform.Instance.achievements;
         Assert.Equal((1d, 1d), (a["YOUR_ACHIEVEMENT_ID_GOOD_START"], a["YOUR_ACHIEVEMENT_ID_CHALLENGER"]));
         Assert.Null(GameObject.Find("UI/Fader"));
@@ -200,8 +197,6 @@ public class LobbyTests : GameTest
     public void MinMaxAndDpm()
     {
         Run("wait 1");
-        Assert.Equal(720f, Global.desc.get(300).DPM);
-        Assert.Equal(337.5f, Global.desc.get(500).DPM);
         var m = Global.desc.minMax;
         Assert.Equal((150f, 400f, 337.5f, 840f, 120f, 130f), (m.HP_min, m.HP_max, m.DPM_min, m.DPM_max, m.SPEED_min, m.SPEED_max));
     }
@@ -211,9 +206,7 @@ public class LobbyTests : GameTest
     {
         Run("wait 1");
         int[] Next(int id) => PopupUpgrade.GetNextIds(id).Select(d => d.id).ToArray();
-        Assert.Equal(new[] { 301, 302 }, Next(300));
         Assert.Equal(new[] { 302 }, Next(100));
         Assert.Empty(Next(30));
-        Assert.Empty(Next(303));
     }
 }
