@@ -15,6 +15,16 @@ public class LobbyTests : GameTest
 {
     const string Content = "UI/PopupSelect/Scroll View/Viewport/Content";
 
+    // The lobby loaded again on a Korean phone.
+    static void KoreanLobby()
+    {
+        var c = CultureInfo.CurrentUICulture;
+        CultureInfo.CurrentUICulture = new CultureInfo("ko-KR");
+        Engine.LoadScene("Lobby");
+        Run("wait 1");
+        CultureInfo.CurrentUICulture = c;
+    }
+
     [Fact]
     public void StartLoadsDataSignsInAndFadesInTheLobby()
     {
@@ -41,11 +51,7 @@ public class LobbyTests : GameTest
         Social.localUser.Authenticate(ok => GameObject.Find("UI").BroadcastMessage("OnLoginSuccess"));
         Run("wait 1");
         Assert.True(achievement.interactable);
-        var c = CultureInfo.CurrentUICulture;
-        CultureInfo.CurrentUICulture = new CultureInfo("ko-KR");
-        Engine.LoadScene("Lobby");
-        Run("wait 1");
-        CultureInfo.CurrentUICulture = c;
+        KoreanLobby();
         Assert.NotNull(GameObject.Find("UI/MenuPanel/CafeButton"));
     }
 
@@ -136,11 +142,7 @@ public class LobbyTests : GameTest
     [Fact]
     public void AchievementsAndLinks()
     {
-        var c = CultureInfo.CurrentUICulture;
-        CultureInfo.CurrentUICulture = new CultureInfo("ko-KR");
-        Engine.LoadScene("Lobby");
-        Run("wait 1");
-        CultureInfo.CurrentUICulture = c;
+        KoreanLobby();
         var w = Log();
         Run("click UI/MenuPanel/AchievementButton", "click UI/MenuPanel/CafeButton", "click UI/MenuPanel/FacebookButton");
         Assert.Contains("Achievement YOUR_ACHIEVEMENT_ID_GOOD_START: 1", w.ToString());
