@@ -117,10 +117,11 @@ namespace UnityEngine
             var all = Engine.colliders.Where(c => c.active).ToArray();
             var now = new HashSet<(Collider, Collider)>();
             foreach (var t in all.Where(c => c.isTrigger))
+            {
+                Vector3 a0, a1, b0, b1;
+                t.Bounds(out a0, out a1);
                 foreach (var o in all.Where(c => !c.isTrigger && c.gameObject != t.gameObject))
                 {
-                    Vector3 a0, a1, b0, b1;
-                    t.Bounds(out a0, out a1);
                     o.Bounds(out b0, out b1);
                     if (a0.x > b1.x || b0.x > a1.x || a0.y > b1.y || b0.y > a1.y || a0.z > b1.z || b0.z > a1.z) continue;
                     now.Add((t, o));
@@ -128,6 +129,7 @@ namespace UnityEngine
                     t.gameObject.SendMessage("OnTriggerEnter", o);
                     o.gameObject.SendMessage("OnTriggerEnter", t);
                 }
+            }
             touching = now;
         }
     }
