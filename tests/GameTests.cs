@@ -94,7 +94,8 @@ public class GameTests : GameTest
         Run("wait 2");
         Assert.Same(o[4].gameObject, ai.GetTarget());
         // A dead tank whose wreck is still solid is dropped, and hides the one behind it: the
-        // visible one comes first though it is farther.
+        // visible one comes first though it is farther. No AI drives the wreck, so none replaces it.
+        o[4].GetComponent<TankAI>().AI_Move = false;
         o[4].Damage(o[0].gameObject, 999);
         o[4].m_Setup.m_Collider.enabled = true;
         o[1].m_Manager.DisableControl();
