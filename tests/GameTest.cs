@@ -28,7 +28,7 @@ public abstract class GameTest : IDisposable
                 rerun.GetILGenerator().Emit(OpCodes.Ret);
                 rerun.Invoke(null, null);
             }
-        PlayerPrefs.path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "test.prefs");
+        PlayerPrefs.path = System.IO.Path.Combine(AppContext.BaseDirectory, "test.prefs");
         File.Delete(PlayerPrefs.path);
         Host.Start();
     }
