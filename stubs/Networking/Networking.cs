@@ -152,16 +152,15 @@ namespace UnityEngine.Networking
         public static bool active;
         static uint nextId;
 
-        static IEnumerable<NetworkBehaviour> Behaviours(GameObject go) { return go.GetComponentsInChildren<NetworkBehaviour>(); }
-
         public static void Spawn(GameObject go)
         {
             var identity = go.GetComponent<NetworkIdentity>();
             identity.spawned = true;
             identity.netId = new NetworkInstanceId { Value = ++nextId };
-            foreach (var b in Behaviours(go)) b.OnSpawn();
-            foreach (var b in Behaviours(go)) Engine.Try(b.OnStartServer);
-            foreach (var b in Behaviours(go)) Engine.Try(b.OnStartClient);
+            var behaviours = go.GetComponentsInChildren<NetworkBehaviour>();
+            foreach (var b in behaviours) b.OnSpawn();
+            foreach (var b in behaviours) Engine.Try(b.OnStartServer);
+            foreach (var b in behaviours) Engine.Try(b.OnStartClient);
         }
 
         public static void Spawn(GameObject go, NetworkHash128 assetId) { Spawn(go); }
@@ -170,7 +169,7 @@ namespace UnityEngine.Networking
 
         public static void Destroy(GameObject go)
         {
-            foreach (var b in Behaviours(go)) Engine.Try(b.OnNetworkDestroy);
+            foreach (var b in go.GetComponentsInChildren<NetworkBehaviour>()) Engine.Try(b.OnNetworkDestroy);
             UnSpawn(go);
             Object.Destroy(go);
         }

@@ -114,22 +114,18 @@ namespace UnityEngine
         internal static void Step(float dt)
         {
             foreach (var b in Engine.bodies.ToArray()) if (b.gameObject.live) b.Step(dt);
-            var all = Engine.colliders.Where(c => c.active).ToArray();
+            // Each collider's bounds, taken once a step.
+            var all = Engine.colliders.Where(c => c.active).Select(c => { Vector3 min, max; c.Bounds(out min, out max); return (c, min, max); }).ToArray();
             var now = new HashSet<(Collider, Collider)>();
-            foreach (var t in all.Where(c => c.isTrigger))
-            {
-                Vector3 a0, a1, b0, b1;
-                t.Bounds(out a0, out a1);
-                foreach (var o in all.Where(c => !c.isTrigger && c.gameObject != t.gameObject))
+            foreach (var (t, a0, a1) in all.Where(x => x.c.isTrigger))
+                foreach (var (o, b0, b1) in all.Where(x => !x.c.isTrigger && x.c.gameObject != t.gameObject))
                 {
-                    o.Bounds(out b0, out b1);
                     if (a0.x > b1.x || b0.x > a1.x || a0.y > b1.y || b0.y > a1.y || a0.z > b1.z || b0.z > a1.z) continue;
                     now.Add((t, o));
                     if (touching.Contains((t, o))) continue;
                     t.gameObject.SendMessage("OnTriggerEnter", o);
                     o.gameObject.SendMessage("OnTriggerEnter", t);
                 }
-            }
             touching = now;
         }
     }
