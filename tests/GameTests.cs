@@ -116,7 +116,7 @@ public class GameTests : GameTest
         Run("wait 0.5");
         float damage = 300 - npc.m_Slider.value;
         Assert.InRange(damage, 25, 35);
-        Assert.Equal(damage.ToString("0."), GameObject.Find("DamagePopup(Clone)/DamagePopupCanvas/TextDisplay").GetComponent<Text>().text);
+        Assert.Equal(damage.ToString("0."), Find<Text>("DamagePopup(Clone)/DamagePopupCanvas/TextDisplay").text);
         Run("wait 1.5");
         Assert.Equal(damage, 300 - npc.m_Slider.value);
         Run("wait 1");
@@ -223,7 +223,7 @@ public class GameTests : GameTest
         Assert.NotNull(GameObject.Find("ef_item_exp(Clone)"));
         Run("wait 1");
         Drop(2, Vector3.zero);
-        Assert.Equal("+30", GameObject.Find("DamagePopup(Clone)/DamagePopupCanvas/TextDisplay").GetComponent<Text>().text);
+        Assert.Equal("+30", Find<Text>("DamagePopup(Clone)/DamagePopupCanvas/TextDisplay").text);
         var left = Drop(1, new Vector3(50, 0, 50));
         Run("wait 9.8");
         Assert.True(left.activeSelf);
