@@ -110,7 +110,9 @@ public class App : MonoBehaviour
 	}
 
 	private void HandleShowResult(ShowResult result) {
-		ContinuePlay ();
+		if (result == ShowResult.Finished) {
+			ContinuePlay ();
+		}
 	}
 
 	public void PlayAd () {

@@ -262,7 +262,7 @@ public class GameManager : NetworkBehaviour
             order++;
             if (order <= 5)
             {
-                tank.SetLeader((object)tank == query.First());
+                tank.SetLeader(order == 1);
 				string newline = string.Format("{0} - {1}\n", tank.m_Setup.m_PlayerName, tank.m_Health.m_nScore);
                 if (tank.m_Health.isLocalPlayer)
                 {

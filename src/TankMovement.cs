@@ -150,8 +150,8 @@ public class TankMovement : NetworkBehaviour {
 	{
 		get {
 			// Only a real target gives a small angle; with no target, UpdateTurretRotation sets
-			// 360 so this stays false. A large negative angle also counts as aimed.
-			return targetAngle < 1.0f;
+			// 360 so this stays false.
+			return Math.Abs(targetAngle) < 1.0f;
 		}
 	}
 
@@ -337,7 +337,7 @@ public class TankMovement : NetworkBehaviour {
 			// - 이동 제어	-
 			float moveInput = 0.0f;
 			if (distanceToTarget.sqrMagnitude > 0.0f) {
-				const float slowDistance = 0.0f;
+				const float slowDistance = 1.0f;
 				moveInput = distanceToTarget.sqrMagnitude / slowDistance;
 				moveInput = Mathf.Max(Mathf.Min (moveInput, 1.0f), 0.0f);
 			}

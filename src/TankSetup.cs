@@ -225,7 +225,9 @@ public class TankSetup : NetworkBehaviour {
 	// 유닛이 파괴된 경우
 	public override void OnNetworkDestroy()
 	{
-		GameManager.s_Instance.RemoveTank (gameObject);
+		if (GameManager.s_Instance != null) {
+			GameManager.s_Instance.RemoveTank (gameObject);
+		}
 	}
 
 	void OnWillRenderObject()

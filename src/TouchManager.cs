@@ -31,10 +31,9 @@ public class TouchManager
             {
                 touchCount--;
             }
-            else if (touch.phase != TouchPhase.Ended && touch.phase != TouchPhase.Canceled) {
+            else if (!isTouched && touch.phase != TouchPhase.Ended && touch.phase != TouchPhase.Canceled) {
                 isTouched = true;
                 position = touch.position;
-                break;
             }
         }
 

@@ -86,8 +86,8 @@ public class GameTests : GameTest
         Assert.True(marker(o[4]).activeSelf);
         Assert.Equal(Color.green, marker(o[4]).GetComponentInChildren<Renderer>().material.color);
         var cam = Camera.main.transform;
-        var d = o[0].transform.position - cam.position;
-        Run(string.Format("tap {0} {1}", (int)(960 + Vector3.Dot(d, cam.right) * 540 / 16), (int)(540 + Vector3.Dot(d, cam.up) * 540 / 16)), "wait 0.5");
+        Func<TankHealth, Vector2> screen = t => new Vector2(960, 540) + new Vector2(Vector3.Dot(t.transform.position - cam.position, cam.right), Vector3.Dot(t.transform.position - cam.position, cam.up)) * 540 / 16;
+        Run(string.Format("tap {0} {1}", (int)screen(o[0]).x, (int)screen(o[0]).y), "wait 0.5");
         Assert.Same(o[0].gameObject, ai.GetTarget());
         Assert.False(marker(o[4]).activeSelf);
         Assert.Equal(Color.red, marker(o[0]).GetComponentInChildren<Renderer>().material.color);
@@ -102,6 +102,12 @@ public class GameTests : GameTest
         Put(o[1], 0, 20);
         Run("wait 2");
         Assert.Same(o[0].gameObject, ai.GetTarget());
+        // A tap is taken while the joystick is held, though the joystick finger is listed after it.
+        Run("stick 0 0.01");
+        Input.touches = new[] { new Touch { fingerId = 1, position = screen(o[1]) }, Input.touches[0] };
+        Engine.Frame(Host.FrameTime);
+        Run("stick 0 0");
+        Assert.Same(o[1].gameObject, ai.GetTarget());
     }
 
     [Fact]
@@ -112,6 +118,10 @@ public class GameTests : GameTest
         Put(npc, 0, 30);
         Run("wait 3");
         Assert.Equal(300, npc.m_Slider.value);
+        // Far to the turret's left the target is in range but not yet aimed at: nothing is fired.
+        Put(npc, -12, 0);
+        Run("wait 0.2");
+        Assert.True(My<TankAI>().m_ReloadSlider.value >= 1);
         Put(npc, 0, 12);
         Run("wait 0.5");
         float damage = 300 - npc.m_Slider.value;
