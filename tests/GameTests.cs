@@ -86,7 +86,11 @@ public class GameTests : GameTest
         Assert.True(marker(o[4]).activeSelf);
         Assert.Equal(Color.green, marker(o[4]).GetComponentInChildren<Renderer>().material.color);
         var cam = Camera.main.transform;
-        Func<TankHealth, Vector2> screen = t => new Vector2(960, 540) + new Vector2(Vector3.Dot(t.transform.position - cam.position, cam.right), Vector3.Dot(t.transform.position - cam.position, cam.up)) * 540 / 16;
+        Func<TankHealth, Vector2> screen = t =>
+        {
+            var d = t.transform.position - cam.position;
+            return new Vector2(960 + Vector3.Dot(d, cam.right) * 540 / 16, 540 + Vector3.Dot(d, cam.up) * 540 / 16);
+        };
         Run(string.Format("tap {0} {1}", (int)screen(o[0]).x, (int)screen(o[0]).y), "wait 0.5");
         Assert.Same(o[0].gameObject, ai.GetTarget());
         Assert.False(marker(o[4]).activeSelf);
