@@ -217,7 +217,7 @@ public class PopupSelect : MonoBehaviour
         {
             UnitCard uiUnitCard = go.GetComponent<UnitCard>();
             if (uiUnitCard.unitId == topPopupDetailId) {
-                uiUnitCard.GetComponent<UnitCard>().RefreshNewTag();
+                uiUnitCard.RefreshNewTag();
             }
         }
     }

@@ -52,7 +52,7 @@ public class TankHealth : NetworkBehaviour
         Vector3 position = transform.position;
         if (GameManager.IsInCullingDistance(position) == false) return;
 
-        bool isMyPlayer = ((GameObject)GameManager.s_Instance.GetMyObject() == gameObject) && (amount > 0);
+        bool isMyPlayer = (GameManager.s_Instance.GetMyObject() == gameObject) && (amount > 0);
 
         SpawnManager.Pool pool = isMyPlayer ? SpawnManager.instance.GetPool("DamagePopupPlayer") : SpawnManager.instance.GetPool("DamagePopup");
         GameObject obj = pool.GetFromPool(position);
@@ -131,7 +131,7 @@ public class TankHealth : NetworkBehaviour
 
     private void OnZeroHealth(GameObject owner)
     {
-        TankHealth ownerHealth = (TankHealth)owner.GetComponent<TankHealth>();
+        TankHealth ownerHealth = owner.GetComponent<TankHealth>();
         ownerHealth.m_nScore = ownerHealth.m_nScore + 1;
 
         owner.GetComponent<TankExp>().GainExp(m_Setup.desc.tier * 10);
@@ -163,7 +163,7 @@ public class TankHealth : NetworkBehaviour
     [ClientRpc]
     public void RpcOnAchievement(string name)
     {
-        if ((GameObject)GameManager.s_Instance.GetMyObject() == gameObject)
+        if (GameManager.s_Instance.GetMyObject() == gameObject)
         {
             DoAchievement(name);
         }
@@ -328,7 +328,7 @@ public class TankHealth : NetworkBehaviour
 
         yield return new WaitForSeconds(1.0f);
 
-        if ((GameObject)GameManager.s_Instance.GetMyObject() == gameObject)
+        if (GameManager.s_Instance.GetMyObject() == gameObject)
         {
             Global.userData.AddDeath(m_Setup.desc.id);
             StartCoroutine(Ending());
@@ -349,7 +349,7 @@ public class TankHealth : NetworkBehaviour
         m_Setup.m_PlayerName = playerName;
         m_Setup.ResetUnit(unitId);
 
-        if (GameManager.s_Instance != null && (GameObject)GameManager.s_Instance.GetMyObject() == gameObject)
+        if (GameManager.s_Instance != null && GameManager.s_Instance.GetMyObject() == gameObject)
         {
             ResetEnding();
         }
@@ -384,7 +384,7 @@ public class TankHealth : NetworkBehaviour
         SetHealthUI();
         SpawnEffect();
 
-        if ((GameObject)GameManager.s_Instance.GetMyObject() == gameObject && m_Setup.desc.on_upgrade.Length > 0)
+        if (GameManager.s_Instance.GetMyObject() == gameObject && m_Setup.desc.on_upgrade.Length > 0)
         {
             DoAchievement(m_Setup.desc.on_upgrade);
         }
