@@ -92,8 +92,7 @@ public class Description {
         }
 
         var aid = value.GetValue(null).ToString();
-        Achievement achievement = PlayGamesPlatform.Instance.GetAchievement(aid);
-        return achievement;
+        return PlayGamesPlatform.Instance.GetAchievement(aid);
     }
 
 
@@ -117,8 +116,7 @@ public class Description {
     public string GetLockDescriotion(){
 
         
-        string id = unlock_by;
-        if ( id == null || id == string.Empty ) return string.Empty;
+        if ( unlock_by == null || unlock_by == string.Empty ) return string.Empty;
 
         Achievement achievement = GetAchievement();
 

@@ -84,8 +84,7 @@ public class PopupUpgrade : UIPopup
 
     public static Description[] GetNextIds(int fromId)
     {
-        var ret = Global.desc.stat.Where(c => Array.Exists(c.parent_id.Split(','), element=>element== fromId.ToString())).ToArray();
-        return ret;
+        return Global.desc.stat.Where(c => Array.Exists(c.parent_id.Split(','), element=>element== fromId.ToString())).ToArray();
     }
 
     public void OnSelectUnit(int unitId)

@@ -135,10 +135,7 @@ public class TankAI : NetworkBehaviour
   private bool IsVisible(GameObject target)
 
   {
-    Vector3 a1 = transform.position;
-    Vector3 b1 = target.transform.position;
-
-    GameObject hitObject = LineCast(a1, b1);
+    GameObject hitObject = LineCast(transform.position, target.transform.position);
     // Visible only when the first thing hit is the target itself, not another tank or a wall.
     return hitObject == target;
 
@@ -250,8 +247,7 @@ public class TankAI : NetworkBehaviour
       });
       if (filtered.Length > 0)
       {
-        var go = filtered[0].gameObject;
-        setTarget(go);
+        setTarget(filtered[0].gameObject);
 
       }
     }

@@ -63,9 +63,7 @@ public class TankExp : NetworkBehaviour
   int GetMyTier()
 
   {
-    TankSetup tankSetup = GameManager.s_Instance.GetMyObject().GetComponent<TankSetup>();
-    Description desc = tankSetup.desc;
-    return desc.tier;
+    return GameManager.s_Instance.GetMyObject().GetComponent<TankSetup>().desc.tier;
   }
 
   public void RefreshUI()

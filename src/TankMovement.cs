@@ -167,8 +167,7 @@ public class TankMovement : NetworkBehaviour {
 		float angle;
 		GameObject targetObject = m_AI.GetTarget();
 		if (targetObject != null) {
-			Vector3 fwd = targetObject.transform.position;
-			angle = GetRelativeAngleTo(fwd, turret.transform.rotation);
+			angle = GetRelativeAngleTo(targetObject.transform.position, turret.transform.rotation);
 			targetAngle = angle;
 		} else {
 			// With no target, the turret swings back to face the hull's forward direction.
@@ -390,13 +389,12 @@ public class TankMovement : NetworkBehaviour {
 	{
 		const float search_dist = 3.0f;
 
-		Rigidbody rigidbody = GetComponent<Rigidbody> ();
 		// The point followed is search_dist ahead along the path, so the tank steers toward a
 		// point ahead of it rather than the exact nearest one.
 		Vector3 nextTarget = path.GetPoint (currentPathDistance + search_dist);
 		nextTarget.y = 0;
 
-		Vector3 v = nextTarget - rigidbody.position;
+		Vector3 v = nextTarget - m_Rigidbody.position;
 		float distanceToTarget = v.magnitude;
 		// The path is finished once less than ARRIVED_DISTANCE of its length remains; its line is
 		// destroyed and movement stops.

@@ -174,8 +174,7 @@ public class TankSetup : NetworkBehaviour {
 		var tier = m_UnitNameText.gameObject.transform.Find("Tier").GetComponent<Image>();
 		if (desc.tier > 0) {
 			string fileResource = "sprite/tier/t" + desc.tier;
-			Object t = Resources.Load(fileResource, typeof(Sprite));
-			tier.sprite = t as Sprite;
+			tier.sprite = Resources.Load(fileResource, typeof(Sprite)) as Sprite;
 
 			var tierWidth = m_UnitNameText.preferredWidth;
 			// The tier icon sits just left of the centered unit name: half the text width plus the

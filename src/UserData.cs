@@ -10,8 +10,7 @@ public class UserData {
     public Dictionary<int, UnitStatistics> unitStat = new Dictionary<int, UnitStatistics>();
 
     private int GetUnixTime(DateTime time) {
-        int unixTimestamp = (int)(time.Subtract(new DateTime(1970, 1, 1))).TotalSeconds;
-        return unixTimestamp;
+        return (int)(time.Subtract(new DateTime(1970, 1, 1))).TotalSeconds;
     }
 
     public void SetupInitialData() {
