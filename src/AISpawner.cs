@@ -139,19 +139,19 @@ public class AISpawner : NetworkBehaviour
 
             // Only dead tanks with AI_Move set are replaced. Removal waits until the scan ends
             // because changing a List during foreach throws.
-            foreach (TankManager m_Tank in m_Tanks)
+            foreach (TankManager tank in m_Tanks)
             {
-                if (!m_Tank.m_Health.IsAlive && m_Tank.m_AI.AI_Move)
+                if (!tank.m_Health.IsAlive && tank.m_AI.AI_Move)
                 {
-                    toRemove.Add(m_Tank);
+                    toRemove.Add(tank);
                 }
             }
             
-            foreach (var m_Tank in toRemove)
+            foreach (var tank in toRemove)
             {
-                m_Tanks.Remove(m_Tank);
+                m_Tanks.Remove(tank);
 
-                StartCoroutine(RemoveTank(m_Tank));
+                StartCoroutine(RemoveTank(tank));
             }
             toRemove.Clear();
         }

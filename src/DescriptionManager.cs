@@ -82,16 +82,16 @@ public class Description {
             return null;
         }
 
-        var value = typeof(GPGSIds).GetFields()
+        var field = typeof(GPGSIds).GetFields()
             .Where(p => p.Name == name)
             .FirstOrDefault();
 
-        if (value == null)
+        if (field == null)
         {
             return null;
         }
 
-        var aid = value.GetValue(null).ToString();
+        var aid = field.GetValue(null).ToString();
         return PlayGamesPlatform.Instance.GetAchievement(aid);
     }
 
@@ -165,14 +165,14 @@ public class DescriptionManager : Data {
         this.stat = JsonConvert.DeserializeObject<Data>(asset.text).stat;
 
 
-		foreach (Description temper in stat)
-			dicData [temper.id] = temper;
+		foreach (Description desc in stat)
+			dicData [desc.id] = desc;
 
         TextAsset itemAsset = Resources.Load("data/item") as TextAsset;
         this.item = JsonConvert.DeserializeObject<Data>(itemAsset.text).item;
 
-        foreach (ItemDescription temper in item)
-            dicItem[temper.id] = temper;
+        foreach (ItemDescription itemDesc in item)
+            dicItem[itemDesc.id] = itemDesc;
 
         var players = stat.Where(x => !x.isNPC);
 
@@ -182,7 +182,7 @@ public class DescriptionManager : Data {
         {
             int p = info.Name.LastIndexOf("_");
             string type = info.Name.Substring(0, p);
-            string minMax = info.Name.Substring(p + 1);
+            string bound = info.Name.Substring(p + 1);
 
             if (typeof(Description).GetProperty(type) == null &&
                 typeof(Description).GetField(type) == null) continue;
@@ -190,9 +190,9 @@ public class DescriptionManager : Data {
             
             object value = null;
             
-            if (minMax == "min")
+            if (bound == "min")
                 value = players.Min(x => GetValue(x, type));
-            else if (minMax == "max")
+            else if (bound == "max")
                 value = players.Max(x => GetValue(x, type));
 
             

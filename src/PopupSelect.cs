@@ -159,11 +159,11 @@ public class PopupSelect : MonoBehaviour
             snapObject = selectedUnit;
 
             // flingging...
-            bool downloading = Input.GetMouseButton(0) || Input.touches.Length > 0;
+            bool pressing = Input.GetMouseButton(0) || Input.touches.Length > 0;
             var scroll = transform.Find("Scroll View").GetComponent<ScrollRect>();
 
             var velocity = scroll.velocity;
-            if (velocity.magnitude < 2000.0f && !downloading)
+            if (velocity.magnitude < 2000.0f && !pressing)
             {
                 var max_speed = velocity.magnitude * 0.5f;
                 var speedX = Mathf.Max(Mathf.Min(velocity.x, max_speed), -max_speed);

@@ -59,7 +59,7 @@ public class PopupUpgrade : UIPopup
         var num = 0;
         var ids = GetNextIds(fromId);
 
-        foreach (var id in ids)
+        foreach (var desc in ids)
         {
             var currentPos = new Vector3(num++ * unitCardWidth + GAP, -GAP, 0);
 
@@ -67,7 +67,7 @@ public class PopupUpgrade : UIPopup
             go.transform.SetParent(content.transform, false);
 
             var uiInstance = go.GetComponent<UnitCard>();
-            uiInstance.Setup(id.id, parentLocked);
+            uiInstance.Setup(desc.id, parentLocked);
 
             if (needDisableLocked && parentLocked) {
                 go.GetComponent<Button>().interactable = false;

@@ -142,9 +142,9 @@ public class TankHealth : NetworkBehaviour
             if (owner.GetComponent<TankSetup>().desc.on_kill.Length > 0)
                 owner.GetComponent<TankHealth>().RpcOnAchievement(owner.GetComponent<TankSetup>().desc.on_kill);
 
-            string country = AchievementNameByCountry(m_Setup.desc.country);
-            if (country.Length > 0)
-                owner.GetComponent<TankHealth>().RpcOnAchievement(country);
+            string achievement = AchievementNameByCountry(m_Setup.desc.country);
+            if (achievement.Length > 0)
+                owner.GetComponent<TankHealth>().RpcOnAchievement(achievement);
         }
 
         GameManager.s_Instance.RpcUpdateLeaderBoardUI();
@@ -237,10 +237,10 @@ public class TankHealth : NetworkBehaviour
             curves.enabled = true;
             var UI = GameObject.Find("UI");
 
-            var SRPPPanel = UI.transform.Find("Panel").gameObject;
-            SRPPPanel.SetActive(true);
+            var panel = UI.transform.Find("Panel").gameObject;
+            panel.SetActive(true);
 
-            Image image = SRPPPanel.GetComponent<Image>();
+            Image image = panel.GetComponent<Image>();
             yield return StartCoroutine(Util.DoFade(1.0f, (t) =>
             {
                 curves.saturation = Mathf.Lerp(1, 0, t);

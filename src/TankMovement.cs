@@ -418,8 +418,8 @@ public class TankMovement : NetworkBehaviour {
 	{
 		// The effect name is a prefab path under Resources/Prefabs/Effect; the spawned instance is
 		// removed after 5 seconds.
-		GameObject gameobject = Resources.Load("Prefabs/Effect/" + effect, typeof(GameObject)) as GameObject;
-		UnityEngine.Object obj = Instantiate (gameobject, transform.position, transform.rotation);
+		GameObject prefab = Resources.Load("Prefabs/Effect/" + effect, typeof(GameObject)) as GameObject;
+		UnityEngine.Object obj = Instantiate (prefab, transform.position, transform.rotation);
 		Destroy (obj, 5.0f);
 	}
 }

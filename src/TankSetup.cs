@@ -176,10 +176,10 @@ public class TankSetup : NetworkBehaviour {
 			string fileResource = "sprite/tier/t" + desc.tier;
 			tier.sprite = Resources.Load(fileResource, typeof(Sprite)) as Sprite;
 
-			var tierWidth = m_UnitNameText.preferredWidth;
+			var nameWidth = m_UnitNameText.preferredWidth;
 			// The tier icon sits just left of the centered unit name: half the text width plus the
 			// icon's own width from the center.
-			tier.rectTransform.anchoredPosition = new Vector2(-tierWidth/2f - tier.rectTransform.sizeDelta.x, 0.0f);
+			tier.rectTransform.anchoredPosition = new Vector2(-nameWidth/2f - tier.rectTransform.sizeDelta.x, 0.0f);
 		} else {
 			tier.enabled = false;
 		}

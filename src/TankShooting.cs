@@ -34,11 +34,11 @@ public class TankShooting : NetworkBehaviour
 
         // 유탄
         if (m_Shell.GetComponent<Rigidbody>().useGravity) {
-            float m_S = (GetComponent<TankAI>().GetTarget().transform.position - dummyFire.position).magnitude;
+            float distance = (GetComponent<TankAI>().GetTarget().transform.position - dummyFire.position).magnitude;
             float angle = dummyFire.rotation.eulerAngles.x;
-            float ux = m_S * 9.8f / Mathf.Sin(2 * angle * Mathf.Deg2Rad);
+            float speedSquared = distance * 9.8f / Mathf.Sin(2 * angle * Mathf.Deg2Rad);
 
-            launchForce = Mathf.Sqrt(Mathf.Abs(ux));
+            launchForce = Mathf.Sqrt(Mathf.Abs(speedSquared));
        }
 
         float theta = Mathf.Rad2Deg * GetComponent<TankAI>().GetAngleOfElevation();
