@@ -171,7 +171,7 @@ public class TankMovement : NetworkBehaviour {
 			targetAngle = angle;
 		} else {
 			// With no target, the turret swings back to face the hull's forward direction.
-			Vector3 fwd = transform.rotation * new Vector3(0, 0, 1);
+			Vector3 fwd = transform.rotation * Vector3.forward;
 			angle = GetRelativeAngleTo(transform.position + fwd, turret.transform.rotation);
 			targetAngle = 360.0f;
 		}

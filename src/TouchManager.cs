@@ -21,7 +21,7 @@ public class TouchManager
     public void Update()
     {
         bool isTouched = false;
-        Vector2 position = new Vector2(0.0f, 0.0f);
+        Vector2 position = Vector2.zero;
 
         int touchCount = Input.touchCount;
 
@@ -124,7 +124,7 @@ public class TouchManager
         {
             // Maps the stick's x/y onto world X/Z, turns it 90 degrees about Y, then expresses it
             // relative to the tank's current rotation.
-            Quaternion rotationZ = Quaternion.LookRotation(new Vector3(VirtualJoystickRegion.VJRnormals.x, 0.0f, VirtualJoystickRegion.VJRnormals.y)) * Quaternion.AngleAxis(90, new Vector3(0, 1, 0));
+            Quaternion rotationZ = Quaternion.LookRotation(new Vector3(VirtualJoystickRegion.VJRnormals.x, 0.0f, VirtualJoystickRegion.VJRnormals.y)) * Quaternion.AngleAxis(90, Vector3.up);
             Quaternion rotation = rotationZ * Quaternion.Inverse( tank.m_Rigidbody.rotation);
             v = tank.RotateTo(rotation, true);
         }
