@@ -25,7 +25,7 @@ public class Item : NetworkBehaviour {
 		if(rendererObject != null)
 			Destroy (rendererObject);
 
-		rendererObject = (GameObject)Instantiate (prefab);
+		rendererObject = Instantiate (prefab);
 		rendererObject.transform.SetParent (this.gameObject.transform,false);
 	}
 

@@ -10,8 +10,8 @@ using System;
 public class TankHealth : NetworkBehaviour
 {
     const float AD_TIME_INTERVAL = 5 * 30f; // seconds
-    public UnityEngine.UI.Slider m_Slider;
-    public UnityEngine.UI.Image m_FillImage;
+    public Slider m_Slider;
+    public Image m_FillImage;
     public Color m_FullHealthColor = Color.green;
     public Color m_ZeroHealthColor = Color.red;
     public ParticleSystem m_FumeParticles;
@@ -56,8 +56,8 @@ public class TankHealth : NetworkBehaviour
 
         SpawnManager.Pool pool = isMyPlayer ? SpawnManager.instance.GetPool("DamagePopupPlayer") : SpawnManager.instance.GetPool("DamagePopup");
         GameObject obj = pool.GetFromPool(position);
-        Transform canvas = obj.transform.Find("DamagePopupCanvas/TextDisplay");
-        canvas.GetComponent<Text>().text = amount < 0 ? string.Format("+{0:0.}", -amount) :  string.Format("{0:0.}",amount);
+        Transform textDisplay = obj.transform.Find("DamagePopupCanvas/TextDisplay");
+        textDisplay.GetComponent<Text>().text = amount < 0 ? string.Format("+{0:0.}", -amount) :  string.Format("{0:0.}",amount);
     }
 
     //------------------------------------------------------

@@ -358,7 +358,7 @@ public class TankMovement : NetworkBehaviour {
 	public bool hasPath
 	{
 		get {
-			return !(path == null);
+			return path != null;
 		}
 	}
 
