@@ -140,11 +140,11 @@ public class TankHealth : NetworkBehaviour
         if (!m_Setup.desc.isNPC)
         {
             if (owner.GetComponent<TankSetup>().desc.on_kill.Length > 0)
-                owner.GetComponent<TankHealth>().RpcOnAchievement(owner.GetComponent<TankSetup>().desc.on_kill);
+                ownerHealth.RpcOnAchievement(owner.GetComponent<TankSetup>().desc.on_kill);
 
             string achievement = AchievementNameByCountry(m_Setup.desc.country);
             if (achievement.Length > 0)
-                owner.GetComponent<TankHealth>().RpcOnAchievement(achievement);
+                ownerHealth.RpcOnAchievement(achievement);
         }
 
         GameManager.s_Instance.RpcUpdateLeaderBoardUI();
